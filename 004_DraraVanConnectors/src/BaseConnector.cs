@@ -1053,11 +1053,12 @@ namespace DraraVan.Connectors
 		}
 
 		/// <summary>
-		/// This constructor does not call build and does not store activityReporter, so the field
-		/// initializer's ActivityReporter stays in place and the node is not read here.
+		/// This constructor does not call build, so the node is not read here; a derived class
+		/// reads what it needs from it.
 		/// </summary>
 		public BaseConnector(IActivityReporter activityReporter, BaseConnector container, XmlNode node)
 		{
+			mActivityReporter = activityReporter;
 			mContainer = container;
 			mUri = mContainer.Uri;
 		}

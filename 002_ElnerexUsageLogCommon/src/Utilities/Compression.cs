@@ -12,7 +12,7 @@ namespace Elnerex.UsageLog.Common.Utilities
         /// <summary>
         /// Compress a file.
         /// </summary>
-        public static bool CompressFile(ref string fullFileName, bool overwrite, string errMessage)
+        public static bool CompressFile(ref string fullFileName, bool overwrite, ref string errMessage)
         {
             byte[] source;
             FileInfo fi;
@@ -57,7 +57,6 @@ namespace Elnerex.UsageLog.Common.Utilities
             }
             catch(Exception ex)
             {
-                // errMessage is passed by value, so the caller never receives this message.
                 errMessage = ex.Message;
                 return false;
 
@@ -68,7 +67,7 @@ namespace Elnerex.UsageLog.Common.Utilities
         /// <summary>
         /// Decompress a file
         /// </summary>
-        public static bool DecompressFile(string inputFileName, string outputFileName, bool overwrite, string errMessage)
+        public static bool DecompressFile(string inputFileName, string outputFileName, bool overwrite, ref string errMessage)
         {
             FileInfo fi;
             FileStream inputStream;
