@@ -20,13 +20,19 @@ namespace BackEnd.Tests
         public UsageLogTests()
         {
             Directory.CreateDirectory(folder);
-            Registry.CurrentUser.DeleteSubKeyTree(Constants.MmSettingsKeyName, false);
-            Registry.LocalMachine.DeleteSubKeyTree(Constants.MmSettingsKeyName, false);
+            ClearSettings();
         }
 
         public void Dispose()
         {
             Directory.Delete(folder, true);
+            ClearSettings();
+        }
+
+        private static void ClearSettings()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(Constants.MmSettingsKeyName, false);
+            Registry.LocalMachine.DeleteSubKeyTree(Constants.MmSettingsKeyName, false);
         }
 
         /// <summary>

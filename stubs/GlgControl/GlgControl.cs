@@ -22,6 +22,7 @@ namespace GlgoleLib.Stubs
             }
             IntPtr unknown = Marshal.GetComInterfaceForObject(connectionPoint, typeof(IConnectionPoint));
             ppCP = (IConnectionPoint)Marshal.GetTypedObjectForIUnknown(unknown, typeof(ConnectionPointWrapper));
+            Marshal.Release(unknown);
         }
 
         public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum)
