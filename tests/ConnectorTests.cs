@@ -142,11 +142,14 @@ namespace BackEnd.Tests
 
             connector.LoginType = BaseConnector.LoginTypes.SharePointForms;
             ListsService forms = new ListsService();
+            int logged = LogFile.Read(LogFile.Path).Length;
             connector.Authenticate(forms);
             Assert.Null(forms.CookieContainer);
             Assert.Contains("no cookie container for url " + site, reporter.Message);
             Assert.Equal(reporter.Message, connector.Message);
-            Assert.Contains("INFO  - " + reporter.Message, LogFile.Read(LogFile.Path));
+            string written = LogFile.Read(LogFile.Path).Substring(logged);
+            Assert.Single(written.Split('\n'), line => line.Contains(reporter.Message));
+            Assert.Contains("INFO  - " + reporter.Message, written);
 
             CookieContainer cookies = new CookieContainer();
             Assert.True(TestConnector.AddCookies(site, cookies));

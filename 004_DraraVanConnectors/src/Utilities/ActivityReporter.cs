@@ -2,7 +2,7 @@ namespace DraraVan.Utilities
 {
 	/// <summary>
 	/// ActivityReporter is the default reporter: it keeps
-	/// the last message and writes it to the log.
+	/// the last message.
 	/// </summary>
 	public class ActivityReporter : IActivityReporter
 	{
@@ -17,7 +17,6 @@ namespace DraraVan.Utilities
 			set
 			{
 				mMessage = value;
-				Logger.LogMessage(mMessage);
 			}
 		}
 	}
