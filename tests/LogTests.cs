@@ -3,6 +3,7 @@ namespace BackEnd.Tests
     using System;
     using System.Diagnostics;
     using System.IO;
+    using System.Reflection;
     using System.Text.RegularExpressions;
     using System.Windows.Forms;
     using MindManagerViewer.Log;
@@ -72,6 +73,20 @@ namespace BackEnd.Tests
             Assert.Contains("second " + id, backup);
             Assert.DoesNotContain("first " + id, backup);
             Assert.DoesNotContain("second " + id, LogFile.Read(LogFile.Path));
+
+            // A backup that cannot be replaced leaves the first logger writing on in the old file.
+            File.Delete(LogFile.Backup);
+            Directory.CreateDirectory(System.IO.Path.Combine(LogFile.Backup, "kept"));
+            try
+            {
+                typeof(Logger).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                Logger.Info("third " + id);
+                Assert.Contains("third " + id, LogFile.Read(LogFile.Path));
+            }
+            finally
+            {
+                Directory.Delete(LogFile.Backup, true);
+            }
         }
 
         [Fact]

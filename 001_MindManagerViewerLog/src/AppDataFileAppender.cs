@@ -34,9 +34,10 @@ namespace MindManagerViewer.Log
                         }
                         catch (Exception ex)
                         {
-                            // A failed rotation is logged and the old file path is still used
+                            // A failed rotation goes to the appender's error handler, since the
+                            // Logger is still being configured, and the old file path is still used
                             // below.
-                            Logger.Error("634130A1-5D42-43D9-BB00-6D56BF1FFF4A", ex);
+                            ErrorHandler.Error("634130A1-5D42-43D9-BB00-6D56BF1FFF4A", ex);
                         }
                     }
 
