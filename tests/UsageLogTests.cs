@@ -181,6 +181,12 @@ namespace BackEnd.Tests
             Assert.True(Compression.CompressFile(ref name, true, ref message));
             Assert.NotEqual("older", File.ReadAllText(file + ".gzip"));
 
+            File.WriteAllText(file, "kept");
+            message = null;
+            Assert.False(Compression.DecompressFile(name, file, false, ref message));
+            Assert.Contains("usage.txt", message);
+            Assert.Equal("kept", File.ReadAllText(file));
+
             message = null;
             Assert.False(Compression.DecompressFile(Path.Combine(folder, "missing.gzip"), file, true, ref message));
             Assert.Contains("missing.gzip", message);

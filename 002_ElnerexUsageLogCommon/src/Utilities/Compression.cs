@@ -45,11 +45,14 @@ namespace Elnerex.UsageLog.Common.Utilities
                     stream = new FileStream(fullFileName, FileMode.CreateNew);
                 }
 
-                cmpStream = new GZipStream(stream, CompressionMode.Compress);
-                cmpStream.Write(source, 0, source.Length);
-                // Closing the GZipStream writes the gzip trailer and also closes the underlying
-                // file stream.
-                cmpStream.Close();
+                using (stream)
+                using (cmpStream = new GZipStream(stream, CompressionMode.Compress))
+                {
+                    cmpStream.Write(source, 0, source.Length);
+                    // Closing the GZipStream writes the gzip trailer and also closes the underlying
+                    // file stream.
+                    cmpStream.Close();
+                }
 
                 return true;
 
@@ -78,20 +81,22 @@ namespace Elnerex.UsageLog.Common.Utilities
             {
                 fi = new FileInfo(inputFileName);
 
-                inputStream = new FileStream(fi.FullName, FileMode.Open);
+                using (inputStream = new FileStream(fi.FullName, FileMode.Open))
                 // leaveOpen is true, so inputStream has to be closed separately.
-                dcmpStream = new GZipStream(inputStream, CompressionMode.Decompress, true);
-                outputStream = new FileStream(outputFileName, FileMode.Create);
-
-                int nextByte;
-                while ((nextByte = dcmpStream.ReadByte()) != -1)
+                using (dcmpStream = new GZipStream(inputStream, CompressionMode.Decompress, true))
+                // Like CompressFile, CreateNew refuses an existing file unless overwrite is set.
+                using (outputStream = new FileStream(outputFileName, overwrite ? FileMode.Create : FileMode.CreateNew))
                 {
-                    outputStream.WriteByte((byte)nextByte);
-                }
+                    int nextByte;
+                    while ((nextByte = dcmpStream.ReadByte()) != -1)
+                    {
+                        outputStream.WriteByte((byte)nextByte);
+                    }
 
-                inputStream.Close();
-                outputStream.Close();
-                dcmpStream.Close();
+                    inputStream.Close();
+                    outputStream.Close();
+                    dcmpStream.Close();
+                }
 
                 return true;
             }

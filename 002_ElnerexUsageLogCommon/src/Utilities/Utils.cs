@@ -96,10 +96,12 @@ namespace Elnerex.UsageLog.Common.Utilities
                 if (logprocess.Length > 0) return;
 
                 
-                Process logSender = new Process();
-                logSender.StartInfo.FileName = logSenderExe.FullName;
-                logSender.EnableRaisingEvents = true;
-                logSender.Start();
+                using (Process logSender = new Process())
+                {
+                    logSender.StartInfo.FileName = logSenderExe.FullName;
+                    logSender.EnableRaisingEvents = true;
+                    logSender.Start();
+                }
 
                 // Add this application to startup       
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Constants.WinStartUpApplns, true))
