@@ -76,20 +76,32 @@ namespace BackEnd.Tests
         [Fact]
         public void ToXmlWritesWhatBuildReadsBack()
         {
-            TestConnector saved = new TestConnector(reporter, site, "", "");
-            saved.Build(Parse("<BaseConnector Url='" + site + "' ID='list-3' Created='2024-01-31 10:00:00Z' Author='alice' " +
-                "Modified='2024-02-01 12:30:00Z' Editor='bob' ContainerID='site-1' ContainerDisplayName='Team site' />"));
-            TestConnector copy = new TestConnector(reporter, new Uri("http://other.example/"), "x", "");
-            copy.Build(Parse(saved.ToXml()));
+            // The machine's local time is not UTC, so a date that loses its zone shows.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                TestConnector saved = new TestConnector(reporter, site, "", "");
+                saved.Build(Parse("<BaseConnector Url='" + site + "' ID='list-3' Created='2024-01-31 10:00:00Z' Author='alice' " +
+                    "Modified='2024-02-01 12:30:00Z' Editor='bob' ContainerID='site-1' ContainerDisplayName='Team site' />"));
+                TestConnector copy = new TestConnector(reporter, new Uri("http://other.example/"), "x", "");
+                copy.Build(Parse(saved.ToXml()));
 
-            Assert.Equal(site, copy.Uri);
-            Assert.Equal("list-3", copy.ID);
-            Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0, DateTimeKind.Utc), copy.CreatedOn.ToUniversalTime());
-            Assert.Equal("alice", copy.CreatedBy);
-            Assert.Equal(new DateTime(2024, 2, 1, 12, 30, 0, DateTimeKind.Utc), copy.ModifiedOn.ToUniversalTime());
-            Assert.Equal("bob", copy.ModifiedBy);
-            Assert.Equal("site-1", copy.PersistentContainerID);
-            Assert.Equal("Team site", copy.PersistentContainerDisplayName);
+                Assert.Equal(site, copy.Uri);
+                Assert.Equal("list-3", copy.ID);
+                Assert.Equal(new DateTime(2024, 1, 31, 10, 0, 0, DateTimeKind.Utc), copy.CreatedOn.ToUniversalTime());
+                Assert.Equal("alice", copy.CreatedBy);
+                Assert.Equal(new DateTime(2024, 2, 1, 12, 30, 0, DateTimeKind.Utc), copy.ModifiedOn.ToUniversalTime());
+                Assert.Equal("bob", copy.ModifiedBy);
+                Assert.Equal("site-1", copy.PersistentContainerID);
+                Assert.Equal("Team site", copy.PersistentContainerDisplayName);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -1091,8 +1091,7 @@ namespace DraraVan.Connectors
 		public void Reset()
 		{
 			mSuccess = true;
-			// Reset leaves Cancelled true, unlike initializeCallStates, which clears it.
-			mCancelled = true;
+			mCancelled = false;
 			mHttpStatusCode = HttpStatusCode.OK;
 		}
 
@@ -1130,12 +1129,12 @@ namespace DraraVan.Connectors
 
 			mUri = uri == null ? null : new Uri(uri.Value);
 			mID = id == null ? "" : id.Value;
-			// Convert.ToDateTime uses the current culture, while toXml writes dates as UTC with
+			// DateTime.Parse uses the current culture, while toXml writes dates as UTC with
 			// DateTime.ToString; reading on a machine with another culture can throw a
-			// FormatException.
-			mCreatedOn = createdOn == null ? DateTime.MinValue : Convert.ToDateTime(createdOn.Value);
+			// FormatException. A date without a zone is read as UTC, as toXml writes it.
+			mCreatedOn = createdOn == null ? DateTime.MinValue : DateTime.Parse(createdOn.Value, null, System.Globalization.DateTimeStyles.AssumeUniversal);
 			mCreatedBy = createdBy == null ? "" : createdBy.Value;
-			mModifiedOn = modifiedOn == null ? DateTime.MinValue : Convert.ToDateTime(modifiedOn.Value);
+			mModifiedOn = modifiedOn == null ? DateTime.MinValue : DateTime.Parse(modifiedOn.Value, null, System.Globalization.DateTimeStyles.AssumeUniversal);
 			mModifiedBy = modifiedBy == null ? "" : modifiedBy.Value;
 			mPersistentContainerID = containerID == null ? "" : containerID.Value;
 			mPersistentContainerDisplayName = containerDisplayName == null ? "" : containerDisplayName.Value;
@@ -1447,8 +1446,7 @@ namespace DraraVan.Connectors
 			// mID would be mWebID for webs, and listID for lists
 			w.WriteAttributeString(cID, mID);
 			// The date is written as UTC in the current culture's default format, so
-			// DateTime.MinValue is written as its UTC form and is read back by build with
-			// Convert.ToDateTime.
+			// DateTime.MinValue is written as its UTC form and is read back by build as UTC.
 			w.WriteAttributeString(cCreatedOn, mCreatedOn.ToUniversalTime().ToString());
 			w.WriteAttributeString(cCreatedBy, mCreatedBy);
 			w.WriteAttributeString(cModifiedOn, mModifiedOn.ToUniversalTime().ToString());
