@@ -92,7 +92,7 @@ namespace Elnerex.UsageLog.Common.Utilities
 
                 if (!logSenderExe.Exists) return;
 
-                Process[] logprocess = Process.GetProcessesByName("MmDesignPartner");
+                Process[] logprocess = Process.GetProcessesByName(Constants.LogSenderProcessName);
                 if (logprocess.Length > 0) return;
 
                 
@@ -137,9 +137,9 @@ namespace Elnerex.UsageLog.Common.Utilities
                 try
                 {
                     //Close "Design Partner" log sender application.
-                    uint wHndle = FindWindow(null, Constants.LogSenderWindowTitle);
+                    uint windowHandle = FindWindow(null, Constants.LogSenderWindowTitle);
                     // If no window is found, the handle is 0 and the message goes nowhere.
-                    SendMessage(wHndle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
+                    SendMessage(windowHandle, WM_CLOSE, IntPtr.Zero, IntPtr.Zero);
                     // Remove the startup application entry (so windows doesn't try to start this application)         
                     using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Constants.WinStartUpApplns, true))
                     {
