@@ -311,13 +311,13 @@ namespace Elnerex.UsageLog.Common
             public bool GetAllowLogging()
             {
                 bool bReturn = false;
-                object outputObj = RegistryUtils.ReadHkcuRegistryValue(Constants.MmSettingsKeyName, Constants.AllowLoggingValueName);
-                object outputObj2 = RegistryUtils.ReadHkcuRegistryValue(Constants.MmSettingsKeyName, Constants.BetaLoggingValueName);                
-                if (outputObj != null)
+                object allowLoggingValue = RegistryUtils.ReadHkcuRegistryValue(Constants.MmSettingsKeyName, Constants.AllowLoggingValueName);
+                object betaLoggingValue = RegistryUtils.ReadHkcuRegistryValue(Constants.MmSettingsKeyName, Constants.BetaLoggingValueName);                
+                if (allowLoggingValue != null)
                 {
                     // AllowLogging must exist for logging to be on at all; if it does, either flag
                     // set to 1 enables it.
-                    if (int.Parse(outputObj.ToString()) == 1 || (outputObj2 != null && int.Parse(outputObj2.ToString()) == 1))
+                    if (int.Parse(allowLoggingValue.ToString()) == 1 || (betaLoggingValue != null && int.Parse(betaLoggingValue.ToString()) == 1))
                     { 
                             bReturn = true;
                     }
