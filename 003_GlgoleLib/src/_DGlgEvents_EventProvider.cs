@@ -33,13 +33,11 @@ namespace GlgoleLib
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tempConnectionPoint = null;
             // This GUID selects which connection point the container returns, and every sink
             // helper advised on it must implement that outgoing interface.
-            System.Guid tempGUID = new System.Guid(new byte[] {0x99, 0x56,
-			0x35, 0x51, 0x73, 0x38, 0xCF, 0x11, 0xBA, 0x3F, 0x94, 0xDE, 0x50,
-			0x50, 0x63, 0xC0});
+            System.Guid tempGUID = typeof(_DGlgEvents).GUID;
             // If the container has no matching connection point, this call throws and no list is
             // created, so the caller never reaches Advise.
             m_ConnectionPointContainer.FindConnectionPoint(ref tempGUID, out tempConnectionPoint);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint) tempConnectionPoint;
+            m_ConnectionPoint = tempConnectionPoint;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
