@@ -384,8 +384,7 @@ namespace DraraVan.Connectors
 				// and is not copied.
 				if (op.UserSuppliedState is UserStates.Authorization)
 				{
-					UserStates.Authorization authorization = op.UserSuppliedState as UserStates.Authorization;
-					return authorization;
+					return op.UserSuppliedState as UserStates.Authorization;
 				}
 				else
 				{
